@@ -1,0 +1,9 @@
+namespace DWFReader
+{
+    public static class OPCodesBinary
+    {
+        static OPCodesBinary()
+        {
+        }
+    }
+}
