@@ -565,7 +565,7 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 		FileReaderBase.Geometry.Point p = new(m_paperMatrix.TransformReverseX(p1parts[0]), m_paperMatrix.TransformReverseY(p1parts[1]));
 		FileReaderBase.Geometry.Point p2 = new(m_paperMatrix.TransformReverseX(p2parts[0]), m_paperMatrix.TransformReverseY(p2parts[1]));
 
-		FileReaderBase.Geometry.GeometryImage image = new FileReaderBase.Geometry.GeometryImage(p, p2, ims.ToArray(), 0, 0, FileReaderBase.Geometry.GeometryImageType.PNG, m_Elements.Count);
+		FileReaderBase.Geometry.GeometryImage image = new FileReaderBase.Geometry.GeometryImage(p, p2, ims.ToArray(), 0, 0, FileReaderBase.Geometry.GeometryImageType.Png, m_Elements.Count);
 		m_Elements.Add(image);
 	}
 

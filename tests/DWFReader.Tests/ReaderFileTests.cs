@@ -1,0 +1,42 @@
+using FileReaderBase;
+using FileReaderBase.Geometry;
+using System.IO.Compression;
+using static DWFReader.Tests.TestFiles;
+
+namespace DWFReader.Tests
+{
+	public class ReaderFileTests
+	{
+		[Fact]
+		public void ReadFile_Dwf_ReadsTheW2dInsideTheZip()
+		{
+			string w2d = WriteAscii("page.w2d", "(W2D V06.00)", "L 0,0 10,20", "(EndOfDWF)");
+			string dwf = Path.Combine(Path.GetDirectoryName(w2d)!, "drawing.dwf");
+			using (ZipArchive zip = ZipFile.Open(dwf, ZipArchiveMode.Create))
+			{
+				zip.CreateEntryFromFile(w2d, "com.autodesk.dwf.ePlot_1/page.w2d");
+			}
+
+			foreach (IFileReader reader in new IFileReader[] { new W2DReaderAscii(), new W2DReaderBinary() })
+			{
+				reader.ReadFile(dwf);
+
+				GeometryBase line = Assert.Single(reader.Elements);
+				Assert.Equal(GeometryTypes.Line, line.GeometryType);
+				AssertPoints(line, 0, 0, 10, 20);
+			}
+		}
+
+		[Fact]
+		public void ReadFile_NeitherW2dNorDwf_IsNotSupported()
+		{
+			string file = WriteAscii("drawing.txt", "(W2D V06.00)");
+
+			foreach (IFileReader reader in new IFileReader[] { new W2DReaderAscii(), new W2DReaderBinary() })
+			{
+				Exception ex = Assert.Throws<Exception>(() => reader.ReadFile(file));
+				Assert.Equal("File not supported.", ex.Message);
+			}
+		}
+	}
+}
