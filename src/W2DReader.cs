@@ -477,7 +477,7 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 	{
 		if (!string.IsNullOrEmpty(value))
 		{
-			string[] parts = value.Substring(0, value.IndexOf(" ") - 1).Split(',');
+			string[] parts = value.Substring(0, value.IndexOf(" ")).Split(',');
 			string txt = value.Substring(value.IndexOf(" ") + 1);
 			FileReaderBase.Geometry.GeometryText g = new(new FileReaderBase.Geometry.Point(m_paperMatrix.TransformReverseX(parts[0]), m_paperMatrix.TransformReverseY(parts[1])), txt, m_CurrentFont);
 			m_Elements.Add(g);

@@ -28,6 +28,19 @@ namespace DWFReader.Tests
 		}
 
 		[Fact]
+		public void ReadFile_TextCommand_KeepsItsWholePosition()
+		{
+			string file = WriteAscii("drawing.w2d", "(W2D V06.00)", "(Text 110,120 'Hello')", "(EndOfDWF)");
+
+			foreach (IFileReader reader in new IFileReader[] { new W2DReaderAscii(), new W2DReaderBinary() })
+			{
+				reader.ReadFile(file);
+
+				AssertPoints(Assert.IsType<GeometryText>(Assert.Single(reader.Elements)), 110, 120);
+			}
+		}
+
+		[Fact]
 		public void ReadFile_NeitherW2dNorDwf_IsNotSupported()
 		{
 			string file = WriteAscii("drawing.txt", "(W2D V06.00)");

@@ -798,7 +798,7 @@ namespace DWFReader
         {
             if (!string.IsNullOrEmpty(value))
             {
-                string[] parts = value.Substring(0, value.IndexOf(" ") - 1).Split(',');
+                string[] parts = value.Substring(0, value.IndexOf(" ")).Split(',');
                 string geomText = value.Substring(value.IndexOf(" ") + 1);
                 GeometryText geomTextObject = new GeometryText(new Point(this.m_paperMatrix.TransformReverseX(parts[0]), this.m_paperMatrix.TransformReverseY(parts[1])), geomText, m_CurrentFont);
                 m_Elements.Add(geomTextObject);
