@@ -201,7 +201,7 @@ public class W2DReaderBase
 	{
 		return srcSpace switch
 		{
-			1 => new FileReaderBase.Geometry.Point(m_modelMatrix!.TransformReverseX((int)src.X), m_modelMatrix.TransformReverseY((int)src.X)),
+			1 => new FileReaderBase.Geometry.Point(m_modelMatrix!.TransformReverseX((int)src.X), m_modelMatrix.TransformReverseY((int)src.Y)),
 			_ => new(),
 		};
 	}

@@ -61,6 +61,23 @@ namespace DWFReader.Tests
 		}
 
 		[Fact]
+		public void TransformPoint_MapsThroughTheViewportsModelMatrix()
+		{
+			// model units: logical = (2 x + 10, 4 y + 20)
+			string file = WriteAscii("drawing.w2d",
+				"(W2D V06.00)",
+				"(Viewport 'model' (Contour 1 4 0,0 100,0 100,100 0,100) (Units '' (2 0 0 0 0 4 0 0 0 0 1 0 10 20 0 1)))",
+				"(EndOfDWF)");
+
+			W2DReaderAscii reader = new();
+			reader.ReadFile(file);
+			Point p = reader.TransformPoint(new Point(30, 60), 1, 0);
+
+			Assert.Equal((2d, 1d), (reader.ModelMatrix.a11, reader.PaperMatrix.a11));
+			Assert.Equal((10d, 10d), (p.X, p.Y));
+		}
+
+		[Fact]
 		public void ReadFile_TriangleCountPastItsPoints_Throws()
 		{
 			string file = WriteAscii("drawing.w2d", "(W2D V06.00)", "T 4 0,0 10,0 0,10", "(EndOfDWF)");
