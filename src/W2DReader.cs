@@ -221,7 +221,7 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 
 	public IDictionary<ushort, GeometryLayer> Layer => m_Layer;
 
-	public bool IsReady => throw new NotImplementedException();
+	public bool IsReady => m_IsReady;
 
 	private Dictionary<string, string> m_Commands = [];
 	private Dictionary<string, string> m_OpCode = [];
@@ -229,6 +229,7 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 	private string m_FontFamily = "";
 	private string m_FontHeight = "1";
 	private string m_FontRotation = "0";
+	private bool m_IsReady;
 
 	public W2DReaderAscii()
 	{
@@ -237,6 +238,7 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 
 	public void ReadFile(string file)
 	{
+		m_IsReady = false;
 		ushort commandLevel = 0;
 		bool textMode = false;
 		bool commentMode = false;
@@ -365,6 +367,7 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 		}
 
 		sw.Stop();
+		m_IsReady = true;
 	}
 
 	private void ProcessCommandList(List<KeyValuePair<string, string>> cmdStack)

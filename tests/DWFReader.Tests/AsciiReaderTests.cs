@@ -61,6 +61,17 @@ namespace DWFReader.Tests
 		}
 
 		[Fact]
+		public void IsReady_TurnsTrueOnceReadFileIsDone()
+		{
+			string file = WriteAscii("drawing.w2d", "(W2D V06.00)", "(EndOfDWF)");
+			W2DReaderAscii reader = new();
+
+			Assert.False(reader.IsReady);
+			reader.ReadFile(file);
+			Assert.True(reader.IsReady);
+		}
+
+		[Fact]
 		public void TransformPoint_MapsThroughTheViewportsModelMatrix()
 		{
 			// model units: logical = (2 x + 10, 4 y + 20)
