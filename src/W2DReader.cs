@@ -205,6 +205,72 @@ public class W2DReaderBase
 			_ => new(),
 		};
 	}
+
+	public void GroupGeometry()
+	{
+		m_ElementArrays.Clear();
+		List<Point> points = new List<Point>();
+		List<Point> triangles = new List<Point>();
+
+		foreach (GeometryBase geomBase in m_Elements)
+		{
+			if (!geomBase.LayerActive)
+				continue;
+			switch (geomBase.GeometryType)
+			{
+				case GeometryTypes.Line:
+					points.AddRange(geomBase.Points);
+					break;
+				case GeometryTypes.Triangle:
+					triangles.AddRange(geomBase.Points);
+					break;
+				case GeometryTypes.Quad:
+					triangles.Add(geomBase.Points[0]);
+					triangles.Add(geomBase.Points[1]);
+					triangles.Add(geomBase.Points[2]);
+					triangles.Add(geomBase.Points[1]);
+					triangles.Add(geomBase.Points[2]);
+					triangles.Add(geomBase.Points[3]);
+					break;
+
+				case GeometryTypes.Color:
+				case GeometryTypes.LineWeight:
+					AddGroupedLine(points);
+					AddGroupedTriangles(triangles);
+					m_ElementArrays.Add(geomBase);
+					break;
+
+
+				default:
+					m_ElementArrays.Add(geomBase);
+					break;
+			}
+		}
+		AddGroupedLine(points);
+		AddGroupedTriangles(triangles);
+	}
+
+	private void AddGroupedLine(List<Point> points)
+	{
+		if (points.Count > 0)
+		{
+			GeometryLine array = new GeometryLine();
+			array.Points = points.ToArray();
+			m_ElementArrays.Add(array);
+			points.Clear();
+		}
+	}
+
+	private void AddGroupedTriangles(List<Point> points)
+	{
+		if (points.Count > 0)
+		{
+			GeometryTriangle array = new GeometryTriangle();
+			array.Points = points.ToArray();
+			m_ElementArrays.Add(array);
+			points.Clear();
+		}
+	}
 }
 
 public class W2DReaderAscii : W2DReaderBase, IFileReader
@@ -822,10 +888,6 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 	public void GroupGeometry__CPP()
 	{
 
-	}
-
-	public void GroupGeometry()
-	{
 	}
 
 	private void AddArray(ref List<FileReaderBase.Geometry.Point> points, GeometryTypes geomType, FileReaderBase.ModColor color, ushort layer)

@@ -61,6 +61,31 @@ namespace DWFReader.Tests
 		}
 
 		[Fact]
+		public void GroupGeometry_JoinsLinesAndTrianglesBetweenColoursAndLineWeights()
+		{
+			string file = WriteAscii("drawing.w2d",
+				"(W2D V06.00)",
+				"C 1",
+				"L 0,0 10,0",
+				"L 0,10 10,10",
+				"T 3 0,0 10,0 0,10",
+				"T 4 0,0 10,0 0,10 10,10",
+				"(LineWeight 5)",
+				"L 0,20 10,20",
+				"(EndOfDWF)");
+			W2DReaderAscii reader = new();
+			reader.ReadFile(file);
+			reader.Elements[1].LayerActive = false;
+
+			reader.GroupGeometry();
+
+			List<GeometryBase> grouped = reader.ElementsArray;
+			Assert.Equal([GeometryTypes.Color, GeometryTypes.Line, GeometryTypes.Triangle, GeometryTypes.LineWeight, GeometryTypes.Line], grouped.Select(g => g.GeometryType));
+			// the quad comes out as two triangles
+			Assert.Equal([0, 2, 9, 0, 2], grouped.Select(g => g.Points.Length));
+		}
+
+		[Fact]
 		public void IsReady_TurnsTrueOnceReadFileIsDone()
 		{
 			string file = WriteAscii("drawing.w2d", "(W2D V06.00)", "(EndOfDWF)");
