@@ -162,6 +162,35 @@ public class W2DReaderBase
 		m_InitialView.Top = m_paperMatrix.TransformReverseY((int)m_InitialView.Top);
 	}
 
+	protected GeometryEllipse ParseEllipse(string value)
+	{
+		//E x,y major,minor [start,end [tilt]]
+		string[] parts = value.Split([' ']);
+		string[] center = parts[0].Split([',']);
+		string[] radii = parts[1].Split([',']);
+		GeometryEllipse ellipse = new()
+		{
+			Center = new(m_paperMatrix.TransformReverseX(center[0]), m_paperMatrix.TransformReverseY(center[1])),
+			RadiusH = m_paperMatrix.TransformReverseLogicalDistance(int.Parse(radii[0])),
+			RadiusV = m_paperMatrix.TransformReverseLogicalDistance(int.Parse(radii[1])),
+			Layer = m_CurrentLayer
+		};
+
+		if (parts.Length > 2)
+		{
+			string[] angles = parts[2].Split([',']);
+			ellipse.StartAngle = 360.0 / 65536.0 * int.Parse(angles[0]);
+			ellipse.StopAngle = 360.0 / 65536.0 * int.Parse(angles[1]);
+		}
+
+		if (parts.Length > 3)
+		{
+			ellipse.TiltAngle = 360.0 / 65536.0 * int.Parse(parts[3]);
+		}
+
+		return ellipse;
+	}
+
 	protected void ReadNamedView(string value)
 	{
 		string[] parts = value.TrimStart('(').Split([' ']);
@@ -856,6 +885,7 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 
 	private void ReadEllipse(string OPCode)
 	{
+		AddElement(ParseEllipse(OPCode));
 	}
 
 	public void ReadSetColor(string OPCode)

@@ -41,6 +41,26 @@ namespace DWFReader.Tests
 		}
 
 		[Fact]
+		public void ReadFile_AsciiEllipse_GivesItsCentreRadiiAndAngles()
+		{
+			// Units: logical = 10 * drawing + (100, 200); angles in 1/65536 of a turn
+			string file = WriteAscii("drawing.w2d",
+				"(W2D V06.00)",
+				"(Units '' (10 0 0 0 0 10 0 0 0 0 1 0 100 200 0 1))",
+				"E 300,400 50,20 0,32768 16384",
+				"(EndOfDWF)");
+
+			foreach (IFileReader reader in new IFileReader[] { new W2DReaderAscii(), new W2DReaderBinary() })
+			{
+				reader.ReadFile(file);
+
+				GeometryEllipse ellipse = Assert.IsType<GeometryEllipse>(Assert.Single(reader.Elements));
+				AssertPoints(ellipse, 20, 20);
+				Assert.Equal([5d, 2d, 0d, 180d, 90d], [ellipse.RadiusH, ellipse.RadiusV, ellipse.StartAngle, ellipse.StopAngle, ellipse.TiltAngle]);
+			}
+		}
+
+		[Fact]
 		public void ReadFile_NeitherW2dNorDwf_IsNotSupported()
 		{
 			string file = WriteAscii("drawing.txt", "(W2D V06.00)");

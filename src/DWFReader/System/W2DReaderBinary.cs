@@ -1051,7 +1051,7 @@ namespace DWFReader
 
         private void ReadEllipse(string OPCode)
         {
-
+            AddElement(ParseEllipse(OPCode));
         }
 
         public void ReadSetColor(string OPCode)         //color setting (color or color index)
