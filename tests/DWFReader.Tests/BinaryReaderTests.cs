@@ -80,5 +80,25 @@ namespace DWFReader.Tests
 			Assert.Equal((2, 3, GeometryImageType.Png), (image.Width, image.Height, image.ImageType));
 			Assert.Equal([0x89, 0x50, 0x4E, 0x47], image.Data);
 		}
+
+		[Fact]
+		public void ReadFile_OpcodeCutShort_ThrowsEndOfStream()
+		{
+			// a line's Int32, a short line's Int16, a circle's UInt32 radius and UInt16 angle, a colour's bytes, a text's quoted and braced string, each cut short
+			byte[][] files = [
+				[0x6C, 1, 0, 0, 0, 2, 0],
+				[0x0C, 1, 0, 2],
+				[0x92, 0, 0, 0, 0, 0, 0, 0, 0, 1, 0],
+				[0x92, 0, 0, 0, 0, 0, 0, 0, 0, 1, 0, 0, 0, 1],
+				[0x03, 1, 2],
+				[0x78, 0, 0, 0, 0, 0, 0, 0, 0, (byte)'\'', (byte)'H'],
+				[0x78, 0, 0, 0, 0, 0, 0, 0, 0, (byte)'{', 0, 0, 0, 0, (byte)'H', 0]];
+
+			foreach (byte[] data in files)
+			{
+				string file = Write("drawing.w2d", data);
+				Assert.True(Task.Run(() => Assert.Throws<EndOfStreamException>(() => new W2DReaderBinary().ReadFile(file))).Wait(5000));
+			}
+		}
 	}
 }

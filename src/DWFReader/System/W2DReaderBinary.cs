@@ -279,7 +279,7 @@ namespace DWFReader
             {
                 case OPCodesBinaryEnum.SetColor03:
                     cnt = new byte[4];
-                    ms.Read(cnt, 0, cnt.Length);
+                    ms.ReadExactly(cnt, 0, cnt.Length);
                     GeometryColor geomColor = new GeometryColor();
                     geomColor.Color = new ModColor(cnt[0], cnt[1], cnt[2], cnt[3]);
                     AddElement(geomColor);
@@ -317,7 +317,7 @@ namespace DWFReader
         private void ReadBinSetVisibility(OPCodesBinaryEnum cmd, MemoryStream ms)
         {
             byte[] cnt = new byte[22];
-            ms.Read(cnt, 0, cnt.Length);
+            ms.ReadExactly(cnt, 0, cnt.Length);
             UInt16 layer = BitConverter.ToUInt16(cnt, 0);
         }
 
@@ -335,7 +335,7 @@ namespace DWFReader
         {
 
             byte[] cnt = new byte[2];
-            ms.Read(cnt, 0, cnt.Length);
+            ms.ReadExactly(cnt, 0, cnt.Length);
             SetFontFields flags = (SetFontFields)BitConverter.ToUInt16(cnt, 0);
             FontCharset charset = FontCharset.Default;
             FontFamily family = default(FontFamily);
@@ -371,37 +371,37 @@ namespace DWFReader
             if (flags.HasFlag(SetFontFields.Height))
             {
                 cnt = new byte[4];
-                ms.Read(cnt, 0, cnt.Length);
+                ms.ReadExactly(cnt, 0, cnt.Length);
                 height = (UInt32)BitConverter.ToInt32(cnt, 0);
             }
             if (flags.HasFlag(SetFontFields.Rotation))
             {
                 cnt = new byte[2];
-                ms.Read(cnt, 0, cnt.Length);
+                ms.ReadExactly(cnt, 0, cnt.Length);
                 rotation = (UInt16)BitConverter.ToInt16(cnt, 0);
             }
             if (flags.HasFlag(SetFontFields.Widthscale))
             {
                 cnt = new byte[2];
-                ms.Read(cnt, 0, cnt.Length);
+                ms.ReadExactly(cnt, 0, cnt.Length);
                 widthScale = (UInt16)BitConverter.ToInt16(cnt, 0);
             }
             if (flags.HasFlag(SetFontFields.Spacing))
             {
                 cnt = new byte[2];
-                ms.Read(cnt, 0, cnt.Length);
+                ms.ReadExactly(cnt, 0, cnt.Length);
                 spacing = (UInt16)BitConverter.ToInt16(cnt, 0);
             }
             if (flags.HasFlag(SetFontFields.Oblique))
             {
                 cnt = new byte[2];
-                ms.Read(cnt, 0, cnt.Length);
+                ms.ReadExactly(cnt, 0, cnt.Length);
                 oblique = (UInt16)BitConverter.ToInt16(cnt, 0);
             }
             if (flags.HasFlag(SetFontFields.Flags))
             {
                 cnt = new byte[4];
-                ms.Read(cnt, 0, cnt.Length);
+                ms.ReadExactly(cnt, 0, cnt.Length);
                 var attr = (ushort)BitConverter.ToInt32(cnt, 0);
             }
             GeometryFont font = new GeometryFont(m_CurrentFontId, charset, family, m_paperMatrix.TransformReverseY((int)height), (int)rotation, widthScale, spacing, oblique);
@@ -430,12 +430,12 @@ namespace DWFReader
         private void ReadBinPolyLine(OPCodesBinaryEnum cmd, MemoryStream ms)
         {
             byte[] lengthBytes = new byte[1];
-            ms.Read(lengthBytes, 0, lengthBytes.Length);
+            ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
             int length = (int)lengthBytes[0];
             if (length == 0)
             {
                 lengthBytes = new byte[2];
-                ms.Read(lengthBytes, 0, lengthBytes.Length);
+                ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
                 length = (int)BitConverter.ToUInt16(lengthBytes, 0);
                 length += 256;
             }
@@ -460,12 +460,12 @@ namespace DWFReader
         private void ReadBinPolyTriangle(OPCodesBinaryEnum cmd, MemoryStream ms)
         {
             byte[] lengthBytes = new byte[1];
-            ms.Read(lengthBytes, 0, lengthBytes.Length);
+            ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
             int length = (int)lengthBytes[0];
             if (length == 0)
             {
                 lengthBytes = new byte[2];
-                ms.Read(lengthBytes, 0, lengthBytes.Length);
+                ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
                 length = (int)BitConverter.ToUInt16(lengthBytes, 0);
                 length += 256;
             }
@@ -501,12 +501,12 @@ namespace DWFReader
         private void ReadBinPolyMarker(OPCodesBinaryEnum cmd, MemoryStream ms)
         {
             byte[] lengthBytes = new byte[1];
-            ms.Read(lengthBytes, 0, lengthBytes.Length);
+            ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
             int length = (int)lengthBytes[0];
             if (length == 0)
             {
                 lengthBytes = new byte[2];
-                ms.Read(lengthBytes, 0, lengthBytes.Length);
+                ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
                 length = (int)BitConverter.ToUInt16(lengthBytes, 0);
                 length += 256;
             }
@@ -594,7 +594,7 @@ namespace DWFReader
                 ms.ReadInt32(); // Always 0x00
                 var imgLength = ms.ReadInt32(); //length - can be used to test if the right bytes are read
                 var imgBytes = new byte[imgLength];
-                ms.Read(imgBytes, 0, imgLength);
+                ms.ReadExactly(imgBytes, 0, imgLength);
                 GeometryImageContainer containerImage = new GeometryImageContainer(imgBytes);
                 GeometryImage image = new GeometryImage(points[0], points[1], imgBytes, imgWidth, imgHeight, GeometryImageType.Group4Png, transparency);
                 AddElement(image);
@@ -607,7 +607,7 @@ namespace DWFReader
                 var transparency = ms.ReadInt32();
                 var imgLength = ms.ReadInt32(); //length - can be used to test if the right bytes are read
                 var imgBytes = new byte[imgLength];
-                ms.Read(imgBytes, 0, imgLength);
+                ms.ReadExactly(imgBytes, 0, imgLength);
                 GeometryImageContainer containerImage = new GeometryImageContainer(imgBytes);
                 GeometryImage image = new GeometryImage(points[0], points[1], imgBytes, imgWidth, imgHeight, GeometryImageType.Png, transparency);
                 AddElement(image);
@@ -630,6 +630,7 @@ namespace DWFReader
                 b = ms.ReadByte();
                 while ((b != testS) | escaped)
                 {
+                    if (b == -1) throw new EndOfStreamException();
                     if (b == escape)
                     {
                         escaped = true;
@@ -655,6 +656,7 @@ namespace DWFReader
                 List<byte> bts = new List<byte>();
                 while (b != testUE)
                 {
+                    if (b == -1) throw new EndOfStreamException();
                     bts.Add((byte)b);
                     b = ms.ReadByte();
                 }
