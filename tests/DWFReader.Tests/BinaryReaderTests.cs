@@ -30,6 +30,8 @@ namespace DWFReader.Tests
 			// font: charset, family and height
 			w.Write((byte)0x06); w.Write((ushort)(0x2 | 0x8 | 0x20)); w.Write((byte)0); w.Write((byte)0x20); w.Write(40);
 			w.Write((byte)0x17); w.Write(6);
+			// extended opcode 0x09, a bitonal image: skipped by its size, which counts the opcode, the data and the '}'
+			w.Write((byte)'{'); w.Write(7u); w.Write((ushort)0x09); w.Write([0x0C, 1, 0, 1]); w.Write((byte)'}');
 			// extended opcode 0x0C: a PNG image
 			w.Write((byte)'{'); w.Write(0u); w.Write((ushort)0x0C); w.Write((ushort)2); w.Write((ushort)3);
 			w.Write(-40); w.Write(-40); w.Write(20); w.Write(20); w.Write(0); w.Write(4); w.Write([0x89, 0x50, 0x4E, 0x47]);

@@ -264,10 +264,13 @@ namespace DWFReader
             OPCodesBinaryExtendedEnum cmdExtended = (OPCodesBinaryExtendedEnum)ms.ReadUInt16();
             switch (cmdExtended)
             {
-                case OPCodesBinaryExtendedEnum.Group4PNGImage_Bitonal:
                 case OPCodesBinaryExtendedEnum.Group4PNGImage_BitonalTransparent:
                 case OPCodesBinaryExtendedEnum.Group4PNGImage_PNG:
                     ReadBinDrawImage(cmdExtended, ms, cmdLength);
+                    break;
+                case OPCodesBinaryExtendedEnum.Group4PNGImage_Bitonal:
+                default:
+                    ms.Position += cmdLength - 2; // the length counts the opcode, the data and the closing '}'
                     break;
             }
         }
