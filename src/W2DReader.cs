@@ -769,7 +769,7 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 	{
 		while (OPCode.Contains(Definitions.SPACE2))
 		{
-			OPCode = OPCode.Replace(Definitions.SPACE2, string.Empty);
+			OPCode = OPCode.Replace(Definitions.SPACE2, " ");
 		}
 	}
 

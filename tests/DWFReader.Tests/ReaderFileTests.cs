@@ -61,6 +61,19 @@ namespace DWFReader.Tests
 		}
 
 		[Fact]
+		public void ReadFile_AsciiOpcode_ReadsDoubleSpacedPoints()
+		{
+			string file = WriteAscii("drawing.w2d", "(W2D V06.00)", "L 0,0  10,20", "(EndOfDWF)");
+
+			foreach (IFileReader reader in new IFileReader[] { new W2DReaderAscii(), new W2DReaderBinary() })
+			{
+				reader.ReadFile(file);
+
+				AssertPoints(Assert.Single(reader.Elements), 0, 0, 10, 20);
+			}
+		}
+
+		[Fact]
 		public void ReadFile_NeitherW2dNorDwf_IsNotSupported()
 		{
 			string file = WriteAscii("drawing.txt", "(W2D V06.00)");

@@ -967,7 +967,7 @@ namespace DWFReader
         {
             while (OPCode.Contains(Definitions.SPACE2))
             {
-                OPCode = OPCode.Replace(Definitions.SPACE2, string.Empty);
+                OPCode = OPCode.Replace(Definitions.SPACE2, " ");
             }
         }
 
