@@ -895,6 +895,11 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 		{
 			geom.Color = WHIPColors.Colors[(int.Parse(OPCode))];
 		}
+		else
+		{
+			string[] rgba = OPCode.Split(',');
+			geom.Color = ModColor.FromArgb(rgba[3], rgba[0], rgba[1], rgba[2]);
+		}
 
 		m_Elements.Add(geom);
 	}

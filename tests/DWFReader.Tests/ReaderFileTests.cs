@@ -61,15 +61,16 @@ namespace DWFReader.Tests
 		}
 
 		[Fact]
-		public void ReadFile_AsciiOpcode_ReadsDoubleSpacedPoints()
+		public void ReadFile_AsciiOpcodes_ReadDoubleSpacedPointsAndRgbaColours()
 		{
-			string file = WriteAscii("drawing.w2d", "(W2D V06.00)", "L 0,0  10,20", "(EndOfDWF)");
+			string file = WriteAscii("drawing.w2d", "(W2D V06.00)", "C 1,2,3,4", "L 0,0  10,20", "(EndOfDWF)");
 
 			foreach (IFileReader reader in new IFileReader[] { new W2DReaderAscii(), new W2DReaderBinary() })
 			{
 				reader.ReadFile(file);
 
-				AssertPoints(Assert.Single(reader.Elements), 0, 0, 10, 20);
+				Assert.Equal(new ModColor(1, 2, 3, 4), Assert.IsType<GeometryColor>(reader.Elements[0]).Color);
+				AssertPoints(reader.Elements[1], 0, 0, 10, 20);
 			}
 		}
 

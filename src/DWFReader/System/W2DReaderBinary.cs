@@ -1066,6 +1066,11 @@ namespace DWFReader
             {
                 geomColor.Color = WHIPColors.Colors[Int32.Parse(OPCode)];
             }
+            else
+            {
+                string[] rgba = OPCode.Split(',');
+                geomColor.Color = ModColor.FromArgb(rgba[3], rgba[0], rgba[1], rgba[2]);
+            }
             m_Elements.Add(geomColor);
         }
 
