@@ -809,10 +809,10 @@ namespace DWFReader
                 m_Elements.Add(geomTextObject);
             }
         }
-        string _ReadFont_tCharset = "";
-        string _ReadFont_tFamily = "";
-        string _ReadFont_tHeight = 1.ToString();
-        string _ReadFont_tRot = 0.ToString();
+        string m_FontCharset = "";
+        string m_FontFamily = "";
+        string m_FontHeight = "1";
+        string m_FontRotation = "0";
         private void ReadFont(List<KeyValuePair<string, string>> cmdStack)
         {
             
@@ -823,29 +823,29 @@ namespace DWFReader
                 {
                     case "height":
                         {
-                            _ReadFont_tHeight = kvp.Value.Replace("(", "").Replace(")", "").Trim();
+                            m_FontHeight = kvp.Value.Replace("(", "").Replace(")", "").Trim();
                             break;
                         }
                     case "rotation":
                         {
-                            _ReadFont_tRot = kvp.Value.Replace("(", "").Replace(")", "").Trim();
+                            m_FontRotation = kvp.Value.Replace("(", "").Replace(")", "").Trim();
                             break;
                         }
                     case "charset":
                         {
-                            _ReadFont_tCharset = kvp.Value.Replace("(", "").Replace(")", "").Trim();
+                            m_FontCharset = kvp.Value.Replace("(", "").Replace(")", "").Trim();
                             break;
                         }
                     case "family":
                         {
-                            _ReadFont_tFamily = kvp.Value.Replace("(", "").Replace(")", "").Trim();
+                            m_FontFamily = kvp.Value.Replace("(", "").Replace(")", "").Trim();
                             break;
                         }
                 }
             }
-            var charsetEnum = FontEnumConverter.StringToFontCharset(_ReadFont_tCharset);
-            var familyEnum = FontEnumConverter.StringToFontFamily(_ReadFont_tFamily);
-            GeometryFont font = new GeometryFont(m_CurrentFontId, charsetEnum, familyEnum, m_paperMatrix.TransformReverseY(_ReadFont_tHeight), int.Parse(_ReadFont_tRot), 0, 0, 0);
+            var charsetEnum = FontEnumConverter.StringToFontCharset(m_FontCharset);
+            var familyEnum = FontEnumConverter.StringToFontFamily(m_FontFamily);
+            GeometryFont font = new GeometryFont(m_CurrentFontId, charsetEnum, familyEnum, m_paperMatrix.TransformReverseY(m_FontHeight), int.Parse(m_FontRotation), 0, 0, 0);
             m_CurrentFont = font;
             m_CurrentFontId += 1;
             m_Elements.Add(font);
