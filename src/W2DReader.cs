@@ -434,7 +434,7 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 					commentMode = true;
 				}
 
-				if (commandLevel == 0 & commentMode && readAsci != Definitions.SPACE && readAsci != Constants.vbCr && readAsci != Constants.vbLf && readAsci != 9)
+				if (commandLevel == 0 & commentMode && readAsci != Definitions.SPACE && readAsci != Constants.vbCr && readAsci != Constants.vbLf && readAsci != Constants.vbTab)
 				{
 					commentMode = false;
 					string opCode = readChar.ToString();

@@ -143,7 +143,7 @@ namespace DWFReader
                         bnewLine = true;
                     }
 
-                    if (bopen == 0 && bnewLine == true && bt != Definitions.SPACE && bt != Constants.vbCr && bt != Constants.vbLf && bt != 9)
+                    if (bopen == 0 && bnewLine == true && bt != Definitions.SPACE && bt != Constants.vbCr && bt != Constants.vbLf && bt != Constants.vbTab)
                     {
                         bnewLine = false;
                         string sOPCode = bt.ToChar().ToString();
@@ -167,7 +167,7 @@ namespace DWFReader
                     }
                     else
                     {
-                        if (bt != 41) // remove end of file character
+                        if (bt != Definitions.W2D_CmdClose) // remove end of file character
                             ProcessBinaryCommand(bt, ms);
                     }
                 }
@@ -648,7 +648,7 @@ namespace DWFReader
                 }
                 sString = cmdText.ToString();
             }
-            else if (b == "\"".ToAscii())
+            else if (b == testD)
             {
                 throw new NotImplementedException("unicode string with quotation.");
             }
