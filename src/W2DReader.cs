@@ -622,7 +622,7 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 		fcs = FileReaderBase.Geometry.FontEnumConverter.StringToFontCharset(m_FontCharset);
 		ff = FileReaderBase.Geometry.FontEnumConverter.StringToFontFamily(m_FontFamily);
 
-		FileReaderBase.Geometry.GeometryFont gf = new FileReaderBase.Geometry.GeometryFont(m_CurrentFontId, fcs, ff, m_paperMatrix.TransformReverseY(m_FontHeight), int.Parse(m_FontRotation), (ushort)0, (ushort)0, (ushort)0);
+		FileReaderBase.Geometry.GeometryFont gf = new FileReaderBase.Geometry.GeometryFont(m_CurrentFontId, fcs, ff, m_paperMatrix.TransformReverseY(m_FontHeight), int.Parse(m_FontRotation), 0, 0, 0);
 		m_CurrentFont = gf;
 		m_CurrentFontId = m_CurrentFontId + 1;
 

@@ -180,7 +180,7 @@ namespace DWFReader
 
         private void ProcessBinaryCommand(int cmd, MemoryStream ms)
         {
-            OPCodesBinaryEnum cmdEnum = (OPCodesBinaryEnum)Enum.ToObject(typeof(OPCodesBinaryEnum), (byte)cmd);
+            OPCodesBinaryEnum cmdEnum = (OPCodesBinaryEnum)cmd;
             m_BinCmdStack.Push((cmdEnum, ms.Position));
             switch (cmdEnum)
             {
@@ -407,7 +407,7 @@ namespace DWFReader
                 ms.ReadExactly(cnt, 0, cnt.Length);
                 var attr = (ushort)BitConverter.ToInt32(cnt, 0);
             }
-            GeometryFont font = new GeometryFont(m_CurrentFontId, charset, family, m_paperMatrix.TransformReverseY((int)height), (int)rotation, widthScale, spacing, oblique);
+            GeometryFont font = new GeometryFont(m_CurrentFontId, charset, family, m_paperMatrix.TransformReverseY((int)height), rotation, widthScale, spacing, oblique);
             m_CurrentFont = font;
             m_CurrentFontId += 1;
             m_Elements.Add(font);
@@ -434,12 +434,12 @@ namespace DWFReader
         {
             byte[] lengthBytes = new byte[1];
             ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
-            int length = (int)lengthBytes[0];
+            int length = lengthBytes[0];
             if (length == 0)
             {
                 lengthBytes = new byte[2];
                 ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
-                length = (int)BitConverter.ToUInt16(lengthBytes, 0);
+                length = BitConverter.ToUInt16(lengthBytes, 0);
                 length += 256;
             }
             if (cmd == OPCodesBinaryEnum.DrawPolyline70 || cmd == OPCodesBinaryEnum.DrawPolytriangle74)
@@ -464,12 +464,12 @@ namespace DWFReader
         {
             byte[] lengthBytes = new byte[1];
             ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
-            int length = (int)lengthBytes[0];
+            int length = lengthBytes[0];
             if (length == 0)
             {
                 lengthBytes = new byte[2];
                 ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
-                length = (int)BitConverter.ToUInt16(lengthBytes, 0);
+                length = BitConverter.ToUInt16(lengthBytes, 0);
                 length += 256;
             }
             Point[] points = null;
@@ -505,12 +505,12 @@ namespace DWFReader
         {
             byte[] lengthBytes = new byte[1];
             ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
-            int length = (int)lengthBytes[0];
+            int length = lengthBytes[0];
             if (length == 0)
             {
                 lengthBytes = new byte[2];
                 ms.ReadExactly(lengthBytes, 0, lengthBytes.Length);
-                length = (int)BitConverter.ToUInt16(lengthBytes, 0);
+                length = BitConverter.ToUInt16(lengthBytes, 0);
                 length += 256;
             }
             var points = m_PointConverter.ReadPointsShort(ms, length, PaperMatrix);
@@ -531,9 +531,9 @@ namespace DWFReader
             geomEllipse.Center = points[0];
             geomEllipse.RadiusH = (float)m_paperMatrix.TransformReverseLogicalDistance((int)hRadius);
             geomEllipse.RadiusV = (float)m_paperMatrix.TransformReverseLogicalDistance((int)vRadius);
-            geomEllipse.StartAngle = 360.0 / 65536.0 * (double)sAngle;
-            geomEllipse.StopAngle = 360.0 / 65536.0 * (double)eAngle;
-            geomEllipse.TiltAngle = 360.0 / 65536.0 * (double)tAngle;
+            geomEllipse.StartAngle = 360.0 / 65536.0 * sAngle;
+            geomEllipse.StopAngle = 360.0 / 65536.0 * eAngle;
+            geomEllipse.TiltAngle = 360.0 / 65536.0 * tAngle;
             AddElement(geomEllipse);
         }
 
@@ -546,8 +546,8 @@ namespace DWFReader
             GeometryCircle geomCircle = new GeometryCircle();
             geomCircle.Center = points[0];
             geomCircle.Radius = (float)m_paperMatrix.TransformReverseLogicalDistance((int)fRadius);
-            geomCircle.StartAngle = 360.0 / 65536.0 * (double)sAngle;
-            geomCircle.StopAngle = 360.0 / 65536.0 * (double)eAngle;
+            geomCircle.StartAngle = 360.0 / 65536.0 * sAngle;
+            geomCircle.StopAngle = 360.0 / 65536.0 * eAngle;
             AddElement(geomCircle);
         }
 
