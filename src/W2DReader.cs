@@ -705,12 +705,9 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 
 		if (OPCode is not null)
 		{
-			int L = OPCode.Length;
-			if (L == 1)
+			if (OPCode.Length == 1)
 			{
-				char C = OPCode[0];
-
-				switch (C)
+				switch (OPCode[0])
 				{
 					case 'C':
 						ReadSetColor(value);
@@ -893,7 +890,7 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 		GeometryColor geom = new();
 		if (!OPCode.Contains(","))
 		{
-			geom.Color = WHIPColors.Colors[(int.Parse(OPCode))];
+			geom.Color = WHIPColors.Colors[int.Parse(OPCode)];
 		}
 		else
 		{

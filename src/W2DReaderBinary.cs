@@ -149,7 +149,7 @@ namespace DWFReader
                         string sOPCode = bt.ToChar().ToString();
                         if (bt >= 'A' && bt <= 'Z' || bt >= 'a' && bt <= 'z')
                         {
-                            var data = ProcessOpCode(sOPCode, ms);
+                            ProcessOpCode(sOPCode, ms);
                         }
 
 
@@ -598,7 +598,6 @@ namespace DWFReader
                 var imgLength = ms.ReadInt32(); //length - can be used to test if the right bytes are read
                 var imgBytes = new byte[imgLength];
                 ms.ReadExactly(imgBytes, 0, imgLength);
-                GeometryImageContainer containerImage = new GeometryImageContainer(imgBytes);
                 GeometryImage image = new GeometryImage(points[0], points[1], imgBytes, imgWidth, imgHeight, GeometryImageType.Group4Png, transparency);
                 AddElement(image);
             }
@@ -611,7 +610,6 @@ namespace DWFReader
                 var imgLength = ms.ReadInt32(); //length - can be used to test if the right bytes are read
                 var imgBytes = new byte[imgLength];
                 ms.ReadExactly(imgBytes, 0, imgLength);
-                GeometryImageContainer containerImage = new GeometryImageContainer(imgBytes);
                 GeometryImage image = new GeometryImage(points[0], points[1], imgBytes, imgWidth, imgHeight, GeometryImageType.Png, transparency);
                 AddElement(image);
             }

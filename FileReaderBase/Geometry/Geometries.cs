@@ -131,11 +131,6 @@ namespace FileReaderBase.Geometry
 		}
 	}
 
-	public class GeometryImageContainer(byte[] data)
-	{
-		public byte[] Data { get; } = data;
-	}
-
 	public class GeometryLayer
 	{
 		public ushort ID { get; set; }
