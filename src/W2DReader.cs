@@ -762,17 +762,17 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 		return string.Empty;
 	}
 
-	private void ClearOPCodeParam(ref string OPCode)
+	private void ClearOPCodeParam(ref string value)
 	{
-		while (OPCode.Contains(Definitions.SPACE2))
+		while (value.Contains(Definitions.SPACE2))
 		{
-			OPCode = OPCode.Replace(Definitions.SPACE2, " ");
+			value = value.Replace(Definitions.SPACE2, " ");
 		}
 	}
 
-	private void ReadTriangle(string OPCode)
+	private void ReadTriangle(string value)
 	{
-		string[] parts = OPCode.Split([' ']);
+		string[] parts = value.Split([' ']);
 		int count = int.Parse(parts[0]);
 		if (count < 0 || count > parts.Length - 1)
 		{
@@ -811,9 +811,9 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 		AddElement(geom);
 	}
 
-	private void ReadLine(string OPCode)
+	private void ReadLine(string value)
 	{
-		string[] parts = OPCode.Split([' ']);
+		string[] parts = value.Split([' ']);
 		GeometryLine line = new GeometryLine();
 		string[] pt0Parts = parts[0].Split([',']);
 		string[] pt1Parts = parts[1].Split([',']);
@@ -829,9 +829,9 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 		AddElement(line);
 	}
 
-	private void ReadPolygon(string OPCode)
+	private void ReadPolygon(string value)
 	{
-		string[] parts = OPCode.Split([' ']);
+		string[] parts = value.Split([' ']);
 		int Count = int.Parse(parts[0]);
 		if (Count < 0 || Count > parts.Length - 1)
 		{
@@ -851,10 +851,10 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 		AddElement(geom);
 	}
 
-	private void ReadCircle(string OPCode)
+	private void ReadCircle(string value)
 	{
 		GeometryCircle circle = new GeometryCircle();
-		string[] parts = OPCode.Split(Definitions.SPACE.ToChar());
+		string[] parts = value.Split(Definitions.SPACE.ToChar());
 		string[] coords = parts[0].Split([',']);
 		string radius = parts[1];
 		string angles = string.Empty;
@@ -880,21 +880,21 @@ public class W2DReaderAscii : W2DReaderBase, IFileReader
 		AddElement(circle);
 	}
 
-	private void ReadEllipse(string OPCode)
+	private void ReadEllipse(string value)
 	{
-		AddElement(ParseEllipse(OPCode));
+		AddElement(ParseEllipse(value));
 	}
 
-	public void ReadSetColor(string OPCode)
+	public void ReadSetColor(string value)
 	{
 		GeometryColor geom = new();
-		if (!OPCode.Contains(","))
+		if (!value.Contains(","))
 		{
-			geom.Color = WHIPColors.Colors[int.Parse(OPCode)];
+			geom.Color = WHIPColors.Colors[int.Parse(value)];
 		}
 		else
 		{
-			string[] rgba = OPCode.Split(',');
+			string[] rgba = value.Split(',');
 			geom.Color = ModColor.FromArgb(rgba[3], rgba[0], rgba[1], rgba[2]);
 		}
 

@@ -960,18 +960,18 @@ namespace DWFReader
         /// <summary>
         /// clear superfluous spaces of a ascii opcode
         /// </summary>
-        /// <param name="OPCode"></param>
-        private void ClearOPCodeParam(ref string OPCode)
+        /// <param name="value"></param>
+        private void ClearOPCodeParam(ref string value)
         {
-            while (OPCode.Contains(Definitions.SPACE2))
+            while (value.Contains(Definitions.SPACE2))
             {
-                OPCode = OPCode.Replace(Definitions.SPACE2, " ");
+                value = value.Replace(Definitions.SPACE2, " ");
             }
         }
 
-        private void ReadTriangle(string OPCode)           //v1 v2 v3 - position
+        private void ReadTriangle(string value)           //v1 v2 v3 - position
         {
-            string[] vertices = OPCode.Split(' ');
+            string[] vertices = value.Split(' ');
             int pointCount = Int32.Parse(vertices[0]);
             GeometryBase polygon = null;
             if (pointCount == 3)
@@ -1003,9 +1003,9 @@ namespace DWFReader
             AddElement(polygon);
         }
 
-        private void ReadLine(string OPCode)
+        private void ReadLine(string value)
         {
-            string[] vertices = OPCode.Split(' ');
+            string[] vertices = value.Split(' ');
             GeometryLine geomLine = new GeometryLine();
             string[] vertex1 = vertices[0].Split(',');
             string[] vertex2 = vertices[1].Split(',');
@@ -1015,9 +1015,9 @@ namespace DWFReader
             AddElement(geomLine);
         }
 
-        private void ReadPolygon(string OPCode)
+        private void ReadPolygon(string value)
         {
-            string[] vertices = OPCode.Split(' ');
+            string[] vertices = value.Split(' ');
             int pointCount = Int32.Parse(vertices[0]);
             var polygon = new GeometryPolygon(pointCount);
             for (int i = 0, loopTo = pointCount - 1; i <= loopTo; i++)
@@ -1029,10 +1029,10 @@ namespace DWFReader
             AddElement(polygon);
         }
 
-        private void ReadCircle(string OPCode)
+        private void ReadCircle(string value)
         {
             GeometryCircle geomCircle = new GeometryCircle();
-            string[] vertices = OPCode.Split(Definitions.SPACE.ToChar());
+            string[] vertices = value.Split(Definitions.SPACE.ToChar());
             string[] centerPoint = vertices[0].Split(',');
             string geomRadius = vertices[1];
             string arc = string.Empty;
@@ -1052,21 +1052,21 @@ namespace DWFReader
             AddElement(geomCircle);
         }
 
-        private void ReadEllipse(string OPCode)
+        private void ReadEllipse(string value)
         {
-            AddElement(ParseEllipse(OPCode));
+            AddElement(ParseEllipse(value));
         }
 
-        public void ReadSetColor(string OPCode)         //color setting (color or color index)
+        public void ReadSetColor(string value)         //color setting (color or color index)
         {
             GeometryColor geomColor = new GeometryColor();
-            if (!OPCode.Contains(","))
+            if (!value.Contains(","))
             {
-                geomColor.Color = WHIPColors.Colors[Int32.Parse(OPCode)];
+                geomColor.Color = WHIPColors.Colors[Int32.Parse(value)];
             }
             else
             {
-                string[] rgba = OPCode.Split(',');
+                string[] rgba = value.Split(',');
                 geomColor.Color = ModColor.FromArgb(rgba[3], rgba[0], rgba[1], rgba[2]);
             }
             m_Elements.Add(geomColor);
