@@ -514,9 +514,9 @@ namespace DWFReader
                 length += 256;
             }
             var points = m_PointConverter.ReadPointsShort(ms, length, PaperMatrix);
-            GeometryPolyMarker geometryLine = new GeometryPolyMarker(length);
-            geometryLine.Points = points;
-            AddElement(geometryLine);
+            GeometryPolyMarker polyMarker = new GeometryPolyMarker(length);
+            polyMarker.Points = points;
+            AddElement(polyMarker);
         }
 
         private void ReadBinDrawEllipse(OPCodesBinaryEnum cmd, MemoryStream ms)
@@ -619,17 +619,17 @@ namespace DWFReader
         {
             int b = ms.ReadByte();
             StringBuilder cmdText = new StringBuilder();
-            int testS = "'".ToAscii();
-            int testD = "\"".ToAscii();
-            int testU = "{".ToAscii();
-            int testUE = "}".ToAscii();
+            int singleQuote = "'".ToAscii();
+            int doubleQuote = "\"".ToAscii();
+            int unicodeStart = "{".ToAscii();
+            int unicodeEnd = "}".ToAscii();
             int escape = "\\".ToAscii();
             bool escaped = false;
             string sString = "";
-            if (b == testS)
+            if (b == singleQuote)
             {
                 b = ms.ReadByte();
-                while ((b != testS) | escaped)
+                while ((b != singleQuote) | escaped)
                 {
                     if (b == -1) throw new EndOfStreamException();
                     if (b == escape)
@@ -646,16 +646,16 @@ namespace DWFReader
                 }
                 sString = cmdText.ToString();
             }
-            else if (b == testD)
+            else if (b == doubleQuote)
             {
                 throw new NotImplementedException("unicode string with quotation.");
             }
-            else if (b == testU)
+            else if (b == unicodeStart)
             {
                 ms.Position += 4;
                 b = ms.ReadByte();
                 List<byte> bts = new List<byte>();
-                while (b != testUE)
+                while (b != unicodeEnd)
                 {
                     if (b == -1) throw new EndOfStreamException();
                     bts.Add((byte)b);
